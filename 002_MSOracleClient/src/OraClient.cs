@@ -130,12 +130,8 @@ namespace MSOracleClient
                         {
                             if (reader.IsDBNull(0))
                             {
-                                // With addNull false, NULL rows are dropped instead of kept as
-                                // empty strings, so the array can be shorter than the row count.
-                                if (addNull)
-                                {
-                                    stringList.Add(null);
-                                }
+                                // A NULL cell keeps its row: null with addNull, else an empty string.
+                                stringList.Add(addNull ? null : String.Empty);
                             }
                             else
                             {
