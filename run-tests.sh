@@ -4,7 +4,7 @@ set -e
 cd "$(dirname "$0")"
 dotnet build example/Example.csproj
 dotnet build tests/Tests.csproj
-stubs/start-db.sh
-export ANREQUEST_DB="127.0.0.1:${DB_PORT:-5433}/app|app|secret|APP|tester"
+started=$(stubs/start-db.sh)
+export ANREQUEST_DB="${started#Connect string: }|tester"
 xvfb-run -a mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
   tests/bin/Debug/net48/Tests.dll
