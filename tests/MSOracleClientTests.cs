@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.OracleClient;
 using System.IO;
+using System.Reflection;
 using MSOracleClient;
 using Xunit;
 
@@ -143,6 +144,9 @@ namespace Tests
         public void SharedSessionReconnectsOnlyWhenForced()
         {
             string fourItems = string.Join("|", ConnectString.Split('|'), 0, 4);
+            typeof(SessionHandler).GetField("sessionHandler", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Assert.ThrowsAny<Exception>(() => SessionHandler.SharedInstance("127.0.0.1:1|u|p|HR|me"));
+            Assert.Equal(ConnectionState.Open, SessionHandler.SharedInstance(ConnectString).Connection.State);
             SessionHandler session = SessionHandler.SharedInstance(ConnectString, true);
             Assert.Equal(ConnectionState.Open, session.Connection.State);
             Assert.Equal(Part(3), session.Schema);

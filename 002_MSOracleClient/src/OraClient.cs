@@ -444,6 +444,11 @@ namespace MSOracleClient
                         bChanged = true;
                         continue;
                     }
+                    // unistr reads a backslash as an escape, so a literal one is doubled.
+                    if (c == '\\')
+                    {
+                        builder.Append(c);
+                    }
                     builder.Append(c);
                 }
                 builder.Append("')");

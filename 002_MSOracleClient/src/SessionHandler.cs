@@ -23,10 +23,11 @@ namespace MSOracleClient
         /// <returns>A intialized instance that properly communicates with the underlying Oracle data namespace.</returns>
         public static SessionHandler SharedInstance(string connection, bool forceReconnect = false)
         {
-            if (sessionHandler == null)
+            SessionHandler handler = sessionHandler;
+            if (handler == null)
             {
                 // no instance yet
-                sessionHandler = new SessionHandler();
+                handler = new SessionHandler();
                 // A new instance always has to connect, whatever the caller passed.
                 forceReconnect = true;
             }
@@ -35,9 +36,11 @@ namespace MSOracleClient
             {
                 // Reinitializing closes and reopens the shared connection, which affects every
                 // holder of the shared instance.
-                sessionHandler.Initialize(connection);
+                handler.Initialize(connection);
             }
-            return sessionHandler;
+            // Shared only once Initialize has returned, so a first connect that throws is tried
+            // again by the next call.
+            return sessionHandler = handler;
         }
 
         /// <summary>
@@ -52,17 +55,19 @@ namespace MSOracleClient
         /// <returns>A intialized instance that properly communicates with the underlying Oracle data namespace.</returns>
         public static SessionHandler SharedInstance(string server, string user, string pwd, string schema, string userId, bool forceReconnect = false)
         {
-            if (sessionHandler == null)
+            SessionHandler handler = sessionHandler;
+            if (handler == null)
             {
-                sessionHandler = new SessionHandler();
+                handler = new SessionHandler();
                 // A new instance always has to connect, whatever the caller passed.
                 forceReconnect = true;
             }
             if (forceReconnect)
             {
-                sessionHandler.Initialize(server, user, pwd, schema, userId);
+                handler.Initialize(server, user, pwd, schema, userId);
             }
-            return sessionHandler;
+            // Shared only once Initialize has returned, as above.
+            return sessionHandler = handler;
         }
         #endregion
 
