@@ -1,6 +1,6 @@
 #!/bin/sh
 # Stand-in for the Oracle server: starts a throwaway PostgreSQL cluster on 127.0.0.1:$DB_PORT with a
-# login role, a database and a schema all named $DB_USER, loaded with 001_AnRequest/sql/recipient.sql
+# login role, a database and a schema all named $DB_USER, loaded with AnRequest/sql/recipient.sql
 # and a few sample recipients. Settings: DB_PORT (5433), DB_USER (app), DB_PASSWORD (secret), DB_DIR.
 set -e
 PORT=${DB_PORT:-5433} USER_NAME=${DB_USER:-app} PASSWORD=${DB_PASSWORD:-secret}
@@ -21,7 +21,7 @@ psql -U postgres -v name="$USER_NAME" -v pw="$PASSWORD" <<'SQL'
 CREATE ROLE :"name" LOGIN PASSWORD :'pw';
 CREATE DATABASE :"name" OWNER :"name";
 SQL
-psql -U "$USER_NAME" -c "CREATE SCHEMA \"$USER_NAME\"" -f "$ROOT/001_AnRequest/sql/recipient.sql" \
+psql -U "$USER_NAME" -c "CREATE SCHEMA \"$USER_NAME\"" -f "$ROOT/AnRequest/sql/recipient.sql" \
   -c '\copy recipient from stdin' <<'DATA'
 Alice
 Bob

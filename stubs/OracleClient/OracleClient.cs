@@ -1,5 +1,5 @@
 // Stand-in for System.Data.OracleClient, which Mono lacks and no Oracle client can replace here.
-// It holds only what 002_MSOracleClient calls and hands the SQL unchanged to a local PostgreSQL
+// It holds only what MSOracleClient calls and hands the SQL unchanged to a local PostgreSQL
 // through Npgsql; the one PL/SQL block the code sends (dbms_lob.createtemporary) is answered here.
 using System.Collections.Generic;
 using System.Data.Common;
