@@ -12,12 +12,11 @@ namespace AnRequest {
 
 		#region Recipients
 		/// <summary>
-		/// When force is true, it is passed on to SharedInstance as well. The cast assumes the
-		/// shared session is an OraClient; any other type throws InvalidCastException.
+		/// When force is true, it is passed on to SharedInstance as well.
 		/// </summary>
 		public static string[] GetRecipients(string connection, bool force = false) {
 			var client = SessionHandler.SharedInstance(connection, force);
-			return ((OraClient)client).ExecuteQuery(client.GetSelect(RECIPIENT_SQL), 10, false);
+			return client.ExecuteQuery(client.GetSelect(RECIPIENT_SQL), 10, false);
 		}
 		public static DlgRecipient GetDetails(string connection, string description, bool force = false) {
 			return DlgRecipient.ShowRecipientDialog(GetRecipients(connection, force), description);

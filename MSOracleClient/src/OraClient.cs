@@ -102,8 +102,7 @@ namespace MSOracleClient
             // Takes the connected user from the connection string, so Schematize only works after
             // Connect or after a Connection with a full string is assigned.
             OracleConnectionStringBuilder builder = new OracleConnectionStringBuilder(this.connection.ConnectionString);
-            string prefixedObject = Schematize(builder.UserID, schema, schemaObject);
-            return prefixedObject;
+            return Schematize(builder.UserID, schema, schemaObject);
         }
 
         /// <summary>
@@ -237,11 +236,9 @@ namespace MSOracleClient
             // -1 is returned when reading or writing throws, since all exceptions are swallowed;
             // an empty file reaches WriteLob with null and gives 0.
             int byteCount = -1;
-            byte[] bytes = null;
             try
             {
-                bytes = OraClient.ReadFile(filename);
-                byteCount = OraClient.WriteLob(lob, bytes);
+                byteCount = OraClient.WriteLob(lob, OraClient.ReadFile(filename));
             }
             catch{ }
             return byteCount;
