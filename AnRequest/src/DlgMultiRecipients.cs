@@ -16,13 +16,13 @@ namespace AnRequest {
 				// before reading the result.
 				string[] ret = null;
 
-				var lists = lstRecipients.CheckedItems;
-				if (lists != null && lists.Count > 0) {
-					ret = new string[lists.Count];
-					for(int i = 0; i < lists.Count; ++i) {
+				var checkedItems = lstRecipients.CheckedItems;
+				if (checkedItems != null && checkedItems.Count > 0) {
+					ret = new string[checkedItems.Count];
+					for(int i = 0; i < checkedItems.Count; ++i) {
 						// Items come from string arrays in SetRecipients, so ToString returns the
 						// recipient name unchanged.
-						ret[i] = lists[i].ToString();
+						ret[i] = checkedItems[i].ToString();
 					}
 				}
 				return ret;
